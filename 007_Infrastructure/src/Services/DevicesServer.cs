@@ -32,7 +32,7 @@ namespace Infrastructure.Services
 
         }
         /// <summary>
-        /// Adds the five device names on every call, with no check for rows that already exist.
+        /// Adds the six device names on every call, with no check for rows that already exist.
         /// </summary>
         public static void IniDevices()
         {
@@ -48,6 +48,8 @@ namespace Infrastructure.Services
                 db.Devices.Add(d4);
                 var d5 = new Devices() { Name = "Pv2000Pro" };
                 db.Devices.Add(d5);
+                var d6 = new Devices() { Name = "PH1100" };
+                db.Devices.Add(d6);
 
                 db.SaveChanges();
             }
