@@ -21,6 +21,7 @@ namespace Welcome.View
 		public WelcomeView()
 		{
 			this.InitializeComponent();
+			Loaded += (s, e) => ((WelcomeViewModel)DataContext).ViewLoadedCommand.Execute();
 		}
         /// <summary>
         /// Alpha is dropped, so "#FF8000" gives an opaque color with R 255, G 128 and B 0.

@@ -7,7 +7,6 @@ using System;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Infrastructure.Services;
-using Infrastructure.ModelModifier;
 using PelvoTia;
 
 namespace Welcome.ViewModel
