@@ -1,6 +1,7 @@
 /*
  * One stored reading of a machine in a PH18/PH30 parallel group on the RS485 line. ChargerId is the
- * machine's address; the charger settings carry the names the charger dialog copies by.
+ * machine's address; the charger settings carry the names the charger dialog copies by, the
+ * inverter settings the names the inverter dialog copies by.
  */
 using System;
 
@@ -23,5 +24,26 @@ namespace Model
         public string AbsorbChargerCurrent { get; set; }
         public string BatteryType { get; set; }
         public string BatteryAh { get; set; }
+        public string PvVoltage { get; set; }
+        public string BatteryVoltage { get; set; }
+        public string ChargerCurrent { get; set; }
+        public string ChargerPower { get; set; }
+        public string InverterVoltage { get; set; }
+        public string GridVoltage { get; set; }
+        public string PGrid { get; set; }
+        public string PLoad { get; set; }
+        public string LoadPercent { get; set; }
+
+        /// <summary>
+        /// The parallel number: on address 1, how many machines follow it at the next addresses.
+        /// </summary>
+        public string InverterNumber { get; set; }
+        public string InverterOffgridWorkEnable { get; set; }
+        public string InverterOutputVoltageSet { get; set; }
+        public string InverterOutputFrequencySet { get; set; }
+        public string InverterSearchModeEnable { get; set; }
+        public string InverterChargerFromGridEnable { get; set; }
+        public string EnergyUseMode { get; set; }
+        public string InverterMaxChargerCurrent { get; set; }
     }
 }
