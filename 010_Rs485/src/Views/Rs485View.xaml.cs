@@ -46,9 +46,22 @@ namespace Rs485.Views
                 cv.MainTimer.Start();
             }
         }
+        /// <summary>
+        /// Opens the dialog the checked radio button names for the machine chosen in Box.
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-                 
+            var machine = Box.SelectedItem as Model.Rs485ModelForParal;
+            if (machine == null)
+                return;
+            if (charger.IsChecked == true)
+            {
+                new ChargerControl { DataContext = new ChargerControlViewModel(machine), Owner = Window.GetWindow(this) }.ShowDialog();
+            }
+            else if (inverter.IsChecked == true)
+            {
+                new InverterControl { DataContext = new InverterControlViewModel(machine), Owner = Window.GetWindow(this) }.ShowDialog();
+            }
         }
     }
 }
