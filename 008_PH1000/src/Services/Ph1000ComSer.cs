@@ -20,7 +20,7 @@ namespace PH1000.Services
         private static readonly byte[] Bytes4 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 4E 21 00 06", InverterId));
         private static readonly byte[] Bytes5 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 4E 8A 00 23", InverterId));
         private static readonly byte[] Bytes6 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 4E C1 00 2F", InverterId));
-        private static readonly byte[] Bytes7 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 62 71 00 42", InverterId));
+        private static readonly byte[] Bytes7 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 62 71 00 4A", InverterId));
         private static readonly byte[] Bytes8 = StringOperater.Insstance.GenerateCRCB(string.Format("{0:X2} 03 62 F1 00 04", InverterId));
         private static bool _readAll = true;
 
