@@ -24,7 +24,8 @@ namespace Shell
         private static readonly Type[] Modules =
         {
             typeof(Welcome.Module),
-            typeof(Rs485.Module)
+            typeof(Rs485.Module),
+            typeof(PH1000.Module)
         };
 
         private DataAutoSave _autoSave;
