@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for a device on a serial line: a Modbus RTU slave that answers from a register
-# table (later also a UPS that answers text commands). It serves a pseudo-terminal linked
+# table, or a UPS that answers text commands from its state. It serves a pseudo-terminal linked
 # at PORT, so a program opens PORT as if it were the real serial port.
 #
 # Usage: python3 device.py KIND PORT [TABLE]
@@ -19,6 +19,18 @@
 #
 # Modbus RTU served: 03 (read holding registers) and 10 (write multiple registers).
 # Missing registers get exception 02; bad CRC or unknown address get no reply.
+#
+# Kind ups: TABLE is a state file of "KEY VALUE" lines ('#' comments, blank lines ignored;
+# the value is the rest of the line, a later line wins). Keys: input, fault, output (volts),
+# load (%), input_frequency, output_frequency (Hz), battery (volts), temperature (C), status
+# (the eight characters b7..b0), alarm (the G? text), charge (charge current, amps).
+# Commands end in CR; replies:
+#   Q1  "(input fault output load input_frequency battery temperature status\r", 47 characters
+#       "(MMM.M NNN.N PPP.P QQQ RR.R SS.S TT.T b7b6b5b4b3b2b1b0\r"
+#   F   "#output load battery output_frequency\r" as "#MMM.M QQQ SS.SS RR.R\r"
+#   G?  "alarm\r"
+#   X   "charge 00\n", the charge current as two hex digits then a field the program ignores
+# A command whose keys are missing from the state gets no reply, and so do unknown commands.
 
 import os
 import signal
@@ -111,9 +123,44 @@ def modbus_handler(table_path):
     return handle
 
 
+UPS_REPLIES = {
+    'Q1': lambda v: '(%05.1f %05.1f %05.1f %03d %04.1f %04.1f %04.1f %s\r' % (
+        float(v['input']), float(v['fault']), float(v['output']), int(v['load']),
+        float(v['input_frequency']), float(v['battery']), float(v['temperature']), v['status']),
+    'F': lambda v: '#%05.1f %03d %05.2f %04.1f\r' % (
+        float(v['output']), int(v['load']), float(v['battery']), float(v['output_frequency'])),
+    'G?': lambda v: v['alarm'] + '\r',
+    'X': lambda v: '%02X 00\n' % int(v['charge']),
+}
+
+
+def ups_handler(table_path):
+    state = {}
+    with open(table_path) as f:
+        for line in f:
+            fields = line.split('#', 1)[0].split(None, 1)
+            if len(fields) == 2:
+                state[fields[0]] = fields[1].strip()
+
+    def handle(buf):
+        """Answers each complete CR-ended command in buf."""
+        replies = []
+        while b'\r' in buf:
+            end = buf.index(b'\r')
+            command = bytes(buf[:end]).decode('ascii', 'replace')
+            del buf[:end + 1]
+            try:
+                replies.append(UPS_REPLIES[command](state).encode('ascii'))
+            except KeyError:
+                pass  # unknown command or missing state: no reply
+        return replies
+
+    return handle
+
+
 # KIND -> factory(table path) returning handle(buf) -> list of replies.
 # A kind listed here uses its own handler; any other kind with a table uses Modbus.
-HANDLERS = {}
+HANDLERS = {'ups': ups_handler}
 
 
 def make_handler(kind, table_path):
