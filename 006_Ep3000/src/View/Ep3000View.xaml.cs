@@ -1,6 +1,7 @@
 /*
  * Uses the shared Ep3000ViewModel instance as the data context and gives it start and stop hooks:
  * Begin starts the view model's timer, and Stop disposes the view model and clears its reading.
+ * Loading the view runs the view model's ViewLoadedCommand.
  */
 using System.CodeDom.Compiler;
 using System.Windows;
@@ -18,6 +19,7 @@ namespace Ep3000.View
         {
             InitializeComponent();
             DataContext = ViewModel.Ep3000ViewModel.Instance;
+            Loaded += (s, e) => ((ViewModel.Ep3000ViewModel)DataContext).ViewLoadedCommand.Execute();
         }
 
         #region Implementation of IResourceReleaser
