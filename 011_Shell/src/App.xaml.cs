@@ -25,7 +25,8 @@ namespace Shell
         {
             typeof(Welcome.Module),
             typeof(Rs485.Module),
-            typeof(PH1000.Module)
+            typeof(PH1000.Module),
+            typeof(Ep3000.Module)
         };
 
         private DataAutoSave _autoSave;
