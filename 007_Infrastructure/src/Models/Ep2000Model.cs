@@ -1,6 +1,7 @@
 /*
- * One stored reading of an EP2000 Pro: its class and version information and the ten settings
- * that the read-in dialog shows and writes back.
+ * One stored reading of an EP2000 Pro: its class and version information, the ten settings
+ * that the read-in dialog shows and writes back, and the running values the monitor and its
+ * diagram show (voltages as invariant text in V, the load in percent).
  */
 using System;
 
@@ -24,5 +25,12 @@ namespace Infrastructure.Models
         public string EnableGridCharge { get; set; }
         public string EnableKeySound { get; set; }
         public string EnableBacklight { get; set; }
+        public WorkingMode WorkingMode { get; set; }
+        public string GridVoltage { get; set; }
+        public string OutputVoltage { get; set; }
+        public string LoadPercent { get; set; }
+        public string BatteryVoltage { get; set; }
+        public int ChargeCurrent { get; set; }
+        public double? BattSoc { get; set; }
     }
 }
