@@ -26,7 +26,8 @@ namespace Shell
             typeof(Welcome.Module),
             typeof(Rs485.Module),
             typeof(PH1000.Module),
-            typeof(Ep3000.Module)
+            typeof(Ep3000.Module),
+            typeof(Ep2000Pro.Module)
         };
 
         private DataAutoSave _autoSave;
