@@ -222,7 +222,7 @@ namespace PH1100.Services
                         index = Convert.ToInt16(datas3[1], 16);
                         rs485Model.MpptState = index >= Ph1100Parse.MpptState.Length ? "out of parse range" : Ph1100Parse.MpptState[index];
                         index = Convert.ToInt16(datas3[2], 16);
-                        rs485Model.MpptState = index >= Ph1100Parse.ChargingState.Length ? "out of parse range" : Ph1100Parse.ChargingState[index];
+                        rs485Model.ChargingState = index >= Ph1100Parse.ChargingState.Length ? "out of parse range" : Ph1100Parse.ChargingState[index];
 
                         rs485Model.PvVoltage = (Convert.ToInt16(datas3[4], 16) * 0.1).ToString(CultureInfo.InvariantCulture) + " V";
                         rs485Model.BatteryVoltage = (Convert.ToInt16(datas3[5], 16) * 0.1).ToString(CultureInfo.InvariantCulture) + " V";

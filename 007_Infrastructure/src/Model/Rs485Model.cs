@@ -60,6 +60,7 @@ namespace Model
         public string ChargerStartTimeM { get; set; }
         public string ChargerWorkEnable { get; set; }
         public string ChargerWorkstate { get; set; }
+        public string ChargingState { get; set; }
         public string CombineType { get; set; }
         public string ControlCurrent { get; set; }
         public int Day { get; set; }
