@@ -1,6 +1,7 @@
 using Infrastructure.Services;
 using Microsoft.Practices.ServiceLocation;
 using Model;
+using PelvoTia;
 using PH1100.Models;
 using System;
 using System.Globalization;
@@ -330,6 +331,51 @@ namespace PH1100.Services
             {
                 return new ComReturns(ReturnTypes.Error, ex.Message);
             }
+        }
+
+        /// <summary>
+        /// The diagram for a reading: grid, PV, load and battery by their relays (connected: there,
+        /// abnormal: warning), the device itself by its error and warning texts and its work state
+        /// (standby: at rest), and a flow wherever power goes: from the grid, from the PV, to the
+        /// load, and into the battery when its power is positive (charging) or out of it when negative.
+        /// </summary>
+        public DeviceStates AnalyseData(Rs485Model rs485Model)
+        {
+            var hasMessages = !string.IsNullOrEmpty(rs485Model.ErrorMessage + rs485Model.WarningMessage
+                                                    + rs485Model.InverterErrorMessage + rs485Model.InverterWarningMessage);
+            var states = new[]
+            {
+                RelayState(rs485Model.GridRelayState), RelayState(rs485Model.PvRelay),
+                RelayState(rs485Model.LoadRelayState), RelayState(rs485Model.BatteryRelay),
+                hasMessages ? States.Warning : rs485Model.WorkState == Ph1100Parse.WorkState[0] ? States.NotHave : States.Have
+            };
+
+            var curOrient = new string[4];
+            if (Power(rs485Model.PGrid) > 0)
+                curOrient[0] = "WLtoR";
+            if (Power(rs485Model.ChargerPower) > 0)
+                curOrient[1] = "NTtoB";
+            if (Power(rs485Model.PLoad) > 0)
+                curOrient[2] = "ELtoR";
+            var battPower = Power(rs485Model.BattPower);
+            if (battPower != 0)
+                curOrient[3] = battPower > 0 ? "STtoB" : "SBtoT";
+
+            return new DeviceStates(states, null, curOrient);
+        }
+
+        private static States RelayState(string relay)
+        {
+            var index = Array.IndexOf(Ph1100Parse.ConnectState, relay);
+            return index == 1 ? States.Have : index == 2 ? States.Warning : States.NotHave;
+        }
+
+        /// <summary>
+        /// The watts of a power text such as "-300 W".
+        /// </summary>
+        private static int Power(string power)
+        {
+            return Convert.ToInt32(power.Split(' ')[0]);
         }
 
         private string[] GetPartArr(SerialPort sp, byte[] bytes, int dataLength, int maxloopCount = 20)
