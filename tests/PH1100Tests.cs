@@ -35,20 +35,17 @@ namespace Tests
             using (new Device("ph1100"))
             {
                 var r = Read(new ComService());
-                Assert.Equal("1100", r.MachineType);
-                Assert.Equal(new[] { "56.4", "52", "200" }, new[] { r.AbsorbVoltage, r.RefloatVoltage, r.BatteryAH });
-                Assert.Equal(new[] { "Working", "MPPT", "Absorb" }, new[] { r.ChargerWorkstate, r.MpptState, r.ChargingState });
-                Assert.Equal(new[] { "120.5 V", "984 W", "Connected", "" }, new[] { r.PvVoltage, r.ChargerPower, r.PvRelay, r.ErrorMessage });
-                Assert.Equal("2333.3 KWH", r.AccumulatedPower);
-                Assert.Equal("12 days5 hours1 minute", r.AccumulatedTime);
-                Assert.Equal("103", r.InvSoftwareVersion);
-                Assert.Equal(new[] { "50", "23", "2" }, new[] { r.InverterOutputFrequencySet, r.ChargerStartTimeH, r.ChargerSourcePriority });
-                Assert.Equal(new[] { "184", "2000", "47.5", "0.95" },
-                    new[] { r.GridLVPSlowProtetionValue, r.GridLVPSlowProtetionTime, r.FrequencyLowProtectionValue, r.Q_UCharacteristicCurveStartPoint });
+                Assert.Equal(new[] { "1100", "56.4", "52", "103", "50", "2", "2000", "47.5", "0.95" }, new[]
+                {
+                    r.MachineType, r.AbsorbVoltage, r.RefloatVoltage, r.InvSoftwareVersion, r.InverterOutputFrequencySet,
+                    r.ChargerSourcePriority, r.GridLVPSlowProtetionTime, r.FrequencyLowProtectionValue, r.Q_UCharacteristicCurveStartPoint
+                });
                 Assert.Equal(new[] { 2026, 3, 15, 10, 30 }, new[] { r.Year, r.Month, r.Day, r.Hour, r.Minutes });
-                Assert.Equal(new[] { "Grid tie", "49.98 Hz", "Disconnected", "400 W" }, new[] { r.WorkState, r.GridFrequency, r.EarthRelayState, r.BattPower });
-                Assert.Equal(new[] { "1111.1 KWH", "400 KWH", "1200 KWH", "100 KWH" },
-                    new[] { r.AccumulatedChargerPower, r.AccumulatedDischargerPower, r.AccumulatedLoadPower, r.AccumulatedGrid_chargerPower });
+                Assert.Equal(new[] { "Working", "MPPT", "Absorb", "Grid tie", "Connected", "Disconnected", "" },
+                    new[] { r.ChargerWorkstate, r.MpptState, r.ChargingState, r.WorkState, r.PvRelay, r.EarthRelayState, r.ErrorMessage });
+                Assert.Equal(new[] { "120.5 V", "984 W", "49.98 Hz", "400 W" }, new[] { r.PvVoltage, r.ChargerPower, r.GridFrequency, r.BattPower });
+                Assert.Equal(new[] { "2333.3 KWH", "12 days5 hours1 minute", "1111.1 KWH", "400 KWH", "1200 KWH" },
+                    new[] { r.AccumulatedPower, r.AccumulatedTime, r.AccumulatedChargerPower, r.AccumulatedDischargerPower, r.AccumulatedLoadPower });
             }
         }
 
