@@ -27,7 +27,8 @@ namespace Shell
             typeof(Rs485.Module),
             typeof(PH1000.Module),
             typeof(Ep3000.Module),
-            typeof(Ep2000Pro.Module)
+            typeof(Ep2000Pro.Module),
+            typeof(PH1100.Module)
         };
 
         private DataAutoSave _autoSave;
