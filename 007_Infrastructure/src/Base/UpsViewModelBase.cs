@@ -287,6 +287,9 @@ namespace Infrastructure.Base
     /// </summary>
     public void BeginTimer()
     {
+      // The shared view models are begun again after a view's Stop disposed them, so the next
+      // Dispose must stop the timers again.
+      _mDisposed = false;
       if (!_vmTimer.IsEnabled)
         _vmTimer.Start();
       if (!_clearErrTimer.IsEnabled)
