@@ -1,6 +1,7 @@
 /*
  * One stored reading of a PV2000 Pro: the settings the parameter dialog writes, the battery class
- * and rated power that choose the dialog's lists, and the fault and alarm texts.
+ * and rated power that choose the dialog's lists, the fault and alarm texts, and the readings the
+ * view and its diagram show (volts, watts, amperes with charging positive, percent).
  */
 using System;
 
@@ -28,5 +29,13 @@ namespace Model
         public int GridPowerOn { get; set; }
         public string SystemFault { get; set; }
         public string SystemAlarm { get; set; }
+        public double GridVoltage { get; set; }
+        public double OutputVoltage { get; set; }
+        public double LoadPower { get; set; }
+        public double PvVoltage { get; set; }
+        public double PvPower { get; set; }
+        public double BatteryVoltage { get; set; }
+        public double BatteryCurrent { get; set; }
+        public double BatterySoc { get; set; }
     }
 }
