@@ -23,7 +23,8 @@ namespace Shell
         /// </summary>
         private static readonly Type[] Modules =
         {
-            typeof(Welcome.Module)
+            typeof(Welcome.Module),
+            typeof(Pv2000Pro.Module)
         };
 
         private DataAutoSave _autoSave;
