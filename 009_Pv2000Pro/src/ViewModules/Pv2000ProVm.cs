@@ -177,6 +177,7 @@ namespace Pv2000Pro.ViewModules
                 // thread.
                 ServiceLocator.Current.GetInstance<IEventAggregator>().GetEvent<Infrastructure.Event.Pv2000ProCommandSend>()
                     .Subscribe(GetCommand);
+                SetDebugFlg();
             }
             catch (Exception ex)
             {
