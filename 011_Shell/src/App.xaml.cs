@@ -28,7 +28,8 @@ namespace Shell
             typeof(PH1000.Module),
             typeof(Ep3000.Module),
             typeof(Ep2000Pro.Module),
-            typeof(PH1100.Module)
+            typeof(PH1100.Module),
+            typeof(Pv2000Pro.Module)
         };
 
         private DataAutoSave _autoSave;
