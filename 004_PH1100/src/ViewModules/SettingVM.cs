@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Infrastructure.Event;
@@ -22,13 +21,13 @@ namespace PH1100.ViewModules
     {
         private readonly Rs485Model _original;
         private readonly int _block;
-        private readonly Dictionary<string, (int Index, double Scale)> _fields;
+        private readonly Dictionary<string, Tuple<int, double>> _fields;
         private Rs485Model _model;
         private string _err;
 
         /// <param name="block">the first register of the block ComService reads the fields from</param>
         /// <param name="fields">each field of the dialog: its index in the block and the scale it is read with</param>
-        protected SettingVM(Rs485Model rs485, int block, Dictionary<string, (int Index, double Scale)> fields)
+        protected SettingVM(Rs485Model rs485, int block, Dictionary<string, Tuple<int, double>> fields)
         {
             _original = rs485;
             _block = block;
@@ -65,12 +64,7 @@ namespace PH1100.ViewModules
         /// </summary>
         public List<string> GetCommands()
         {
-            return CopyServices.FindDifference(_original, Model)
-                .Where(d => _fields.ContainsKey(d.Key))
-                .Select(d => StringOperater.Insstance.GenerateCRC(string.Format("{0:X2} 10 {1:X4} 00 01 02 {2:X4}",
-                    _original.ChargerId, _block + _fields[d.Key].Index,
-                    Convert.ToInt16(Convert.ToDouble(d.Value, CultureInfo.InvariantCulture) / _fields[d.Key].Scale))))
-                .ToList();
+            return StringOperater.Insstance.GenerateSettingFrames(_original, Model, _original.ChargerId, _block, _fields);
         }
 
         public DelegateCommand<Window> ConfirmCommand
@@ -107,12 +101,12 @@ namespace PH1100.ViewModules
     /// </summary>
     public class ChargerSettingVM : SettingVM
     {
-        public ChargerSettingVM(Rs485Model rs485) : base(rs485, 0x2775, new Dictionary<string, (int Index, double Scale)>
+        public ChargerSettingVM(Rs485Model rs485) : base(rs485, 0x2775, new Dictionary<string, Tuple<int, double>>
         {
-            { "ChargerWorkEnable", (0, 1.0) }, { "AbsorbVoltage", (1, 0.1) }, { "RefloatVoltage", (2, 0.1) },
-            { "FloatVoltag", (3, 0.1) }, { "BatteryLowVoltage", (4, 0.1) }, { "BatteryHighVoltage", (6, 0.1) },
-            { "MaxChargerCurrent", (7, 0.1) }, { "AbsorbChargerCurrent", (8, 0.1) },
-            { "BatteryType", (9, 1.0) }, { "BatteryAH", (10, 1.0) }
+            { "ChargerWorkEnable", Tuple.Create(0, 1.0) }, { "AbsorbVoltage", Tuple.Create(1, 0.1) }, { "RefloatVoltage", Tuple.Create(2, 0.1) },
+            { "FloatVoltag", Tuple.Create(3, 0.1) }, { "BatteryLowVoltage", Tuple.Create(4, 0.1) }, { "BatteryHighVoltage", Tuple.Create(6, 0.1) },
+            { "MaxChargerCurrent", Tuple.Create(7, 0.1) }, { "AbsorbChargerCurrent", Tuple.Create(8, 0.1) },
+            { "BatteryType", Tuple.Create(9, 1.0) }, { "BatteryAH", Tuple.Create(10, 1.0) }
         })
         {
         }
@@ -123,27 +117,27 @@ namespace PH1100.ViewModules
     /// </summary>
     public class InverterSetting1VM : SettingVM
     {
-        public InverterSetting1VM(Rs485Model rs485) : base(rs485, 0x4E85, new Dictionary<string, (int Index, double Scale)>
+        public InverterSetting1VM(Rs485Model rs485) : base(rs485, 0x4E85, new Dictionary<string, Tuple<int, double>>
         {
-            { "InverterOffgridWorkEnable", (0, 1.0) }, { "InverterOutputVoltageSet", (1, 0.1) },
-            { "InverterOutputFrequencySet", (2, 0.01) }, { "InverterSearchModeEnable", (3, 1.0) },
-            { "InverterOngridWorkEnable", (4, 1.0) }, { "InverterChargerFromGridEnable", (5, 1.0) },
-            { "InverterDischargerEnable", (6, 1.0) }, { "InverterDischargerToGridEnable", (7, 1.0) },
-            { "EnergyUseMode", (8, 1.0) }, { "TimeModeUseEnable", (9, 1.0) },
-            { "GridProtectStandard", (10, 1.0) }, { "SolarUseAim", (11, 1.0) },
-            { "InverterMaxDischargerCurrent", (12, 0.1) }, { "InverterMaxChargerCurrent", (13, 0.1) },
-            { "GridMaxOutputCurrent", (14, 0.1) }, { "GridMaxInputCurrent", (15, 0.1) },
-            { "StartChargerVoltagePoint", (16, 0.1) }, { "NormalVoltagePoint", (17, 0.1) },
-            { "StartSellVoltagePoint", (18, 0.1) }, { "BattLowProtectionMode", (19, 1.0) },
-            { "GridMaxChargerCurrentSet", (24, 0.1) }, { "AbsorbChargerCurrentSet", (25, 0.1) },
-            { "InverterBatteryLowVoltage", (26, 0.1) }, { "InverterBatteryHighVoltage", (27, 0.1) },
-            { "InverterBatteryType", (28, 1.0) }, { "InverterBatteryAH", (29, 1.0) },
-            { "BatteryLowReturnVoltage", (30, 0.1) }, { "MaxCombineChargerCurrent", (31, 0.1) },
-            { "ChargerStartTimeH", (32, 1.0) }, { "ChargerStartTimeM", (33, 1.0) },
-            { "ChargerEndTimeH", (34, 1.0) }, { "ChargerEndTimeM", (35, 1.0) },
-            { "DischargerStartTimeH", (36, 1.0) }, { "DischargerStartTimeM", (37, 1.0) },
-            { "DischargerEndTimeH", (38, 1.0) }, { "DischargerEndTimeM", (39, 1.0) },
-            { "SystemSetting", (40, 1.0) }, { "ChargerSourcePriority", (41, 1.0) }
+            { "InverterOffgridWorkEnable", Tuple.Create(0, 1.0) }, { "InverterOutputVoltageSet", Tuple.Create(1, 0.1) },
+            { "InverterOutputFrequencySet", Tuple.Create(2, 0.01) }, { "InverterSearchModeEnable", Tuple.Create(3, 1.0) },
+            { "InverterOngridWorkEnable", Tuple.Create(4, 1.0) }, { "InverterChargerFromGridEnable", Tuple.Create(5, 1.0) },
+            { "InverterDischargerEnable", Tuple.Create(6, 1.0) }, { "InverterDischargerToGridEnable", Tuple.Create(7, 1.0) },
+            { "EnergyUseMode", Tuple.Create(8, 1.0) }, { "TimeModeUseEnable", Tuple.Create(9, 1.0) },
+            { "GridProtectStandard", Tuple.Create(10, 1.0) }, { "SolarUseAim", Tuple.Create(11, 1.0) },
+            { "InverterMaxDischargerCurrent", Tuple.Create(12, 0.1) }, { "InverterMaxChargerCurrent", Tuple.Create(13, 0.1) },
+            { "GridMaxOutputCurrent", Tuple.Create(14, 0.1) }, { "GridMaxInputCurrent", Tuple.Create(15, 0.1) },
+            { "StartChargerVoltagePoint", Tuple.Create(16, 0.1) }, { "NormalVoltagePoint", Tuple.Create(17, 0.1) },
+            { "StartSellVoltagePoint", Tuple.Create(18, 0.1) }, { "BattLowProtectionMode", Tuple.Create(19, 1.0) },
+            { "GridMaxChargerCurrentSet", Tuple.Create(24, 0.1) }, { "AbsorbChargerCurrentSet", Tuple.Create(25, 0.1) },
+            { "InverterBatteryLowVoltage", Tuple.Create(26, 0.1) }, { "InverterBatteryHighVoltage", Tuple.Create(27, 0.1) },
+            { "InverterBatteryType", Tuple.Create(28, 1.0) }, { "InverterBatteryAH", Tuple.Create(29, 1.0) },
+            { "BatteryLowReturnVoltage", Tuple.Create(30, 0.1) }, { "MaxCombineChargerCurrent", Tuple.Create(31, 0.1) },
+            { "ChargerStartTimeH", Tuple.Create(32, 1.0) }, { "ChargerStartTimeM", Tuple.Create(33, 1.0) },
+            { "ChargerEndTimeH", Tuple.Create(34, 1.0) }, { "ChargerEndTimeM", Tuple.Create(35, 1.0) },
+            { "DischargerStartTimeH", Tuple.Create(36, 1.0) }, { "DischargerStartTimeM", Tuple.Create(37, 1.0) },
+            { "DischargerEndTimeH", Tuple.Create(38, 1.0) }, { "DischargerEndTimeM", Tuple.Create(39, 1.0) },
+            { "SystemSetting", Tuple.Create(40, 1.0) }, { "ChargerSourcePriority", Tuple.Create(41, 1.0) }
         })
         {
         }
@@ -154,22 +148,22 @@ namespace PH1100.ViewModules
     /// </summary>
     public class InverterSetting2VM : SettingVM
     {
-        public InverterSetting2VM(Rs485Model rs485) : base(rs485, 0x4EBD, new Dictionary<string, (int Index, double Scale)>
+        public InverterSetting2VM(Rs485Model rs485) : base(rs485, 0x4EBD, new Dictionary<string, Tuple<int, double>>
         {
-            { "GridtieSafetyType", (4, 1.0) }, { "AutoTestStartCmd", (5, 1.0) },
-            { "GridLVPSlowProtetionValue", (8, 0.1) }, { "GridLVPSlowProtetionTime", (9, 10.0) },
-            { "GridOVPSlowProtetionValue", (10, 0.1) }, { "GridOVPSlowProtetionTime", (11, 10.0) },
-            { "GridLVPFastProtetionValue", (12, 0.1) }, { "GridLVPFastProtetionTime", (13, 10.0) },
-            { "GridOVPFastProtetionValue", (14, 0.1) }, { "GridOVPFastProtetionTime", (15, 10.0) },
-            { "FrequencyLowProtectionValue", (16, 0.01) }, { "FrequencylowProtectionTime", (17, 10.0) },
-            { "FrequencyHighProtectionValue", (18, 0.01) }, { "FrequencyHighProtectionTime", (19, 10.0) },
-            { "ReconectTime", (26, 1.0) }, { "Q_UCharacteristicCurveStartPoint", (28, 0.01) },
-            { "PF_PCharacteristicCurvePowerPoint", (29, 1.0) },
-            { "PF_PCharacteristicCurveVoltPoint", (30, 0.1) }, { "PowerRecoverSpeed", (31, 1.0) },
-            { "OutputQMode", (34, 1.0) }, { "ActivePowerSetting", (35, 1.0) },
-            { "ReactivePowerSetting", (36, 1.0) }, { "Year", (44, 1.0) }, { "Month", (45, 1.0) },
-            { "Day", (46, 1.0) }, { "Hour", (48, 1.0) }, { "Minutes", (49, 1.0) }, { "Seconds", (50, 1.0) },
-            { "ForceChargerEnable", (52, 1.0) }, { "ForceDischargerEnable", (53, 1.0) }
+            { "GridtieSafetyType", Tuple.Create(4, 1.0) }, { "AutoTestStartCmd", Tuple.Create(5, 1.0) },
+            { "GridLVPSlowProtetionValue", Tuple.Create(8, 0.1) }, { "GridLVPSlowProtetionTime", Tuple.Create(9, 10.0) },
+            { "GridOVPSlowProtetionValue", Tuple.Create(10, 0.1) }, { "GridOVPSlowProtetionTime", Tuple.Create(11, 10.0) },
+            { "GridLVPFastProtetionValue", Tuple.Create(12, 0.1) }, { "GridLVPFastProtetionTime", Tuple.Create(13, 10.0) },
+            { "GridOVPFastProtetionValue", Tuple.Create(14, 0.1) }, { "GridOVPFastProtetionTime", Tuple.Create(15, 10.0) },
+            { "FrequencyLowProtectionValue", Tuple.Create(16, 0.01) }, { "FrequencylowProtectionTime", Tuple.Create(17, 10.0) },
+            { "FrequencyHighProtectionValue", Tuple.Create(18, 0.01) }, { "FrequencyHighProtectionTime", Tuple.Create(19, 10.0) },
+            { "ReconectTime", Tuple.Create(26, 1.0) }, { "Q_UCharacteristicCurveStartPoint", Tuple.Create(28, 0.01) },
+            { "PF_PCharacteristicCurvePowerPoint", Tuple.Create(29, 1.0) },
+            { "PF_PCharacteristicCurveVoltPoint", Tuple.Create(30, 0.1) }, { "PowerRecoverSpeed", Tuple.Create(31, 1.0) },
+            { "OutputQMode", Tuple.Create(34, 1.0) }, { "ActivePowerSetting", Tuple.Create(35, 1.0) },
+            { "ReactivePowerSetting", Tuple.Create(36, 1.0) }, { "Year", Tuple.Create(44, 1.0) }, { "Month", Tuple.Create(45, 1.0) },
+            { "Day", Tuple.Create(46, 1.0) }, { "Hour", Tuple.Create(48, 1.0) }, { "Minutes", Tuple.Create(49, 1.0) }, { "Seconds", Tuple.Create(50, 1.0) },
+            { "ForceChargerEnable", Tuple.Create(52, 1.0) }, { "ForceDischargerEnable", Tuple.Create(53, 1.0) }
         })
         {
         }

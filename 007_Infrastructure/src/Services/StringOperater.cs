@@ -1,10 +1,13 @@
 /*
  * Turns the hex text of Modbus RTU frames into bytes and back. Frame text is space-separated hex;
  * a token may hold one byte ("0A") or a whole word ("0001"). GenerateCRC appends the Modbus CRC-16
- * low byte first, OriginalBytesToDataArray takes the data words out of a function-03 reply, and
- * AnalyBitMessage names the set bits of a status word.
+ * low byte first, OriginalBytesToDataArray takes the data words out of a function-03 reply,
+ * AnalyBitMessage names the set bits of a status word, and GenerateSettingFrames builds the write
+ * frames of a settings dialog.
  */
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -57,6 +60,23 @@ namespace Infrastructure.Services
         public string GenerateCRC(string hexString)
         {
             return string.Join(" ", GenerateCRCB(hexString).Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>
+        /// 设置命令: one write frame "{id} 10 {register} 00 01 02 {value}" with its CRC for every field
+        /// of the dialog's block (field name: index in the block, scale it is read with) that the
+        /// edited copy changed. The register is the block start plus the index and the value is
+        /// divided by the scale, so 56.4 read x0.1 is sent as 564 (0234). A value that is no number
+        /// throws.
+        /// </summary>
+        public List<string> GenerateSettingFrames(object original, object edited, int id, int blockStart,
+            IDictionary<string, Tuple<int, double>> fields)
+        {
+            return CopyServices.FindDifference(original, edited)
+                .Where(d => fields.ContainsKey(d.Key))
+                .Select(d => GenerateCRC(string.Format("{0:X2} 10 {1:X4} 00 01 02 {2:X4}", id, blockStart + fields[d.Key].Item1,
+                    (short)Math.Round(Convert.ToDouble(d.Value, CultureInfo.InvariantCulture) / fields[d.Key].Item2))))
+                .ToList();
         }
 
         /// <summary>

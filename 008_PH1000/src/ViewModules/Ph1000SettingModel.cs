@@ -54,11 +54,7 @@ namespace PH1000.ViewModules
         /// </summary>
         public List<string> GetCommands()
         {
-            return CopyServices.FindDifference(_original, Device)
-                .Where(d => _fields.ContainsKey(d.Key))
-                .Select(d => StringOperater.Insstance.GenerateCRC(string.Format("{0:X2} 10 {1:X4} 00 01 02 {2:X4}",
-                    _deviceId, _blockStart + _fields[d.Key].Item1, (short)Math.Round(Convert.ToDouble(d.Value) / _fields[d.Key].Item2))))
-                .ToList();
+            return StringOperater.Insstance.GenerateSettingFrames(_original, Device, _deviceId, _blockStart, _fields);
         }
 
         public DelegateCommand<Window> ConfirmCommand

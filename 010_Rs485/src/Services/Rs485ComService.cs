@@ -208,12 +208,7 @@ namespace Rs485.Services
         /// </summary>
         public static List<string> SettingFrames(Rs485ModelForParal reading, InverterSetting edited)
         {
-            return CopyServices.FindDifference(reading, edited).Select(d =>
-            {
-                var field = InverterFields[d.Key];
-                var value = (int)Math.Round(double.Parse(d.Value?.ToString(), CultureInfo.InvariantCulture) / field.Item2);
-                return StringOperater.Insstance.GenerateCRC($"{reading.ChargerId:X2} 10 {Blocks[3][0] + field.Item1:X4} 00 01 02 {value:X4}");
-            }).ToList();
+            return StringOperater.Insstance.GenerateSettingFrames(reading, edited, reading.ChargerId, Blocks[3][0], InverterFields);
         }
     }
 }
