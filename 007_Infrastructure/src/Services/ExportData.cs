@@ -1,6 +1,6 @@
 /*
  * Writes what a DataGrid shows to an .xlsx file: one header row with the column headers, then one
- * row per item with the values of the columns' bound properties.
+ * row per item with the values of the columns' properties (the new-row placeholder left out).
  */
 using System.IO;
 using System.Linq;
@@ -25,9 +25,11 @@ namespace Infrastructure.Services
                 var row = 2;
                 foreach (var item in dg.Items)
                 {
+                    if (item == CollectionView.NewItemPlaceholder) continue;
                     for (var c = 0; c < columns.Count; c++)
                     {
-                        var path = ((columns[c] as DataGridBoundColumn)?.Binding as Binding)?.Path?.Path;
+                        var path = columns[c].SortMemberPath;
+                        if (string.IsNullOrEmpty(path)) path = ((columns[c] as DataGridBoundColumn)?.Binding as Binding)?.Path?.Path;
                         var value = string.IsNullOrEmpty(path) ? null : item.GetType().GetProperty(path)?.GetValue(item, null);
                         sheet.Cells[row, c + 1].Value = value?.ToString();
                     }
