@@ -1,3 +1,4 @@
+using System.IO.Ports;
 using System.Linq;
 using Model;
 using PelvoTia;
@@ -26,6 +27,12 @@ namespace Tests
                 var result = new ComService().ScanPort();
                 Assert.Equal(ReturnTypes.PortName, result.ReturnType);
                 Assert.Equal(Device.Port, result.Result);
+                // A port listed before it that cannot be opened is passed over.
+                using (new BrokenPort())
+                {
+                    Assert.Equal(BrokenPort.Name, SerialPort.GetPortNames()[0]);
+                    Assert.Equal(Device.Port, new ComService().ScanPort().Result);
+                }
             }
         }
 
@@ -44,7 +51,7 @@ namespace Tests
                 Assert.Equal(new[] { "Working", "MPPT", "Absorb", "Grid tie", "Connected", "Disconnected", "" },
                     new[] { r.ChargerWorkstate, r.MpptState, r.ChargingState, r.WorkState, r.PvRelay, r.EarthRelayState, r.ErrorMessage });
                 Assert.Equal(new[] { "120.5 V", "984 W", "49.98 Hz", "400 W" }, new[] { r.PvVoltage, r.ChargerPower, r.GridFrequency, r.BattPower });
-                Assert.Equal(new[] { "2333.3 KWH", "12 days5 hours1 minute", "1111.1 KWH", "400 KWH", "1200 KWH" },
+                Assert.Equal(new[] { "2333.3 KWH", "12 days 5 hours 1 minute", "1111.1 KWH", "400 KWH", "1200 KWH" },
                     new[] { r.AccumulatedPower, r.AccumulatedTime, r.AccumulatedChargerPower, r.AccumulatedDischargerPower, r.AccumulatedLoadPower });
             }
         }

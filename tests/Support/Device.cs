@@ -52,4 +52,23 @@ namespace Tests.Support
             return dir;
         }
     }
+
+    /// <summary>
+    /// A port that the system lists but that cannot be opened: a link to /dev/null, which is no
+    /// terminal. Made after a device, it is listed before the device's port. Removed on Dispose.
+    /// </summary>
+    public sealed class BrokenPort : IDisposable
+    {
+        public const string Name = "/dev/ttyUSB9";
+
+        public BrokenPort()
+        {
+            Process.Start("ln", "-sfn /dev/null " + Name).WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            File.Delete(Name);
+        }
+    }
 }

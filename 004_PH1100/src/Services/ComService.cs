@@ -35,26 +35,36 @@ namespace PH1100.Services
                 if (!portNames.Any())
                     return null;
 
+                ComReturns error = null;
                 foreach (var p in portNames)
                 {
-                    SerialPort sp = new SerialPort(p, 19200) { RtsEnable = true };
-                    using (SerialPort serialport = sp)
+                    try
                     {
-                        if (!serialport.IsOpen)
+                        SerialPort sp = new SerialPort(p, 19200) { RtsEnable = true };
+                        using (SerialPort serialport = sp)
                         {
-                            serialport.Open();
+                            if (!serialport.IsOpen)
+                            {
+                                serialport.Open();
+                            }
+
+                            serialport.Write(ScanStr, 0, ScanStr.Length);
+
+                            Thread.Sleep(200);
+
+                            if (serialport.BytesToRead != 0)
+                                return new ComReturns(ReturnTypes.PortName, p);
                         }
-
-                        serialport.Write(ScanStr, 0, ScanStr.Length);
-
-                        Thread.Sleep(200);
-
-                        if (serialport.BytesToRead != 0)
-                            return new ComReturns(ReturnTypes.PortName, p);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A port in use or that cannot be opened is passed over; its error is
+                        // returned only when no port answers.
+                        error = new ComReturns(ReturnTypes.Error, ex.Message);
                     }
                 }
 
-                return null;
+                return error;
             }
             catch (Exception ex)
             {
@@ -208,6 +218,9 @@ namespace PH1100.Services
 
                         var datas6 = GetPartArr(serialport, bytes6, 74, 40);
 
+                        if (datas3 == null || datas6 == null)
+                            return new ComReturns(ReturnTypes.Error, "Data invalid.");
+
                         rs485Model.MachineType = Convert.ToInt16(datas1[0], 16).ToString();
                         rs485Model.MachineInfo = Convert.ToInt16(datas1[1], 16).ToString();
                         rs485Model.MachineStartDate = Convert.ToInt16(datas1[2], 16).ToString();
@@ -246,8 +259,8 @@ namespace PH1100.Services
                         var day = Convert.ToInt16(datas3[18], 16);
                         var hour = Convert.ToInt16(datas3[19], 16);
                         var minute = Convert.ToInt16(datas3[20], 16);
-                        var dayStr = day > 1 ? " days" : " day";
-                        var hourStr = hour > 1 ? " hours" : " hour";
+                        var dayStr = day > 1 ? " days " : " day ";
+                        var hourStr = hour > 1 ? " hours " : " hour ";
                         var minuteStr = minute > 1 ? " minutes" : " minute";
 
                         rs485Model.AccumulatedTime = day + dayStr + hour + hourStr + minute + minuteStr;
@@ -380,6 +393,8 @@ namespace PH1100.Services
 
         private string[] GetPartArr(SerialPort sp, byte[] bytes, int dataLength, int maxloopCount = 20)
         {
+            // Bytes of an earlier late reply would spoil the count below.
+            sp.DiscardInBuffer();
             sp.Write(bytes, 0, bytes.Length);
 
             var loopCount = 0;

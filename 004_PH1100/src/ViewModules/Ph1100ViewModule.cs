@@ -118,6 +118,7 @@ namespace PH1100.ViewModules
             if (e.Error != null)
             {
                 Err = e.Error.Message;
+                return;
             }
             var o = e.Result as ComReturns;
             if (o == null)
