@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
+using System.Threading;
 using Ep3000.Services;
 using Infrastructure.Models;
 using Tests.Support;
@@ -42,6 +44,9 @@ namespace Tests
                 Assert.True(SencePortServer.IsPortCorrect(Port(), out bat, out volt));
                 Assert.Equal(batType, bat);
                 Assert.Equal(voltType, volt);
+                // The port-name overload gives the same.
+                Assert.True(SencePortServer.IsPortCorrect(Device.Port, out bat, out volt));
+                Assert.Equal(new object[] { batType, voltType }, new object[] { bat, volt });
             }
         }
 
@@ -55,6 +60,29 @@ namespace Tests
                     new[] { d.InputVoltage, d.InputFaultVoltage, d.OutputVoltage, d.OutputCurrent, d.InputFrequency,
                         d.BatteryVoltage, d.Temperature, d.LoadFrequency, d.UpsStatus, d.Abnormity });
                 Assert.Equal(2, d.ChargeCurrent);
+            }
+        }
+
+        [Fact]
+        public void RepliesAreReadAlikeUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (new Device("ups"))
+                {
+                    string bat;
+                    int volt;
+                    Assert.True(SencePortServer.IsPortCorrect(Port(), out bat, out volt));
+                    Assert.Equal("24V", bat);
+                    var d = (Ep3000Model)Ep3000Server.Instance.GetDataFromProt(Port());
+                    Assert.Equal(new[] { "228.5", "27.4", "30.5", "50" }, new[] { d.InputVoltage, d.BatteryVoltage, d.Temperature, d.LoadFrequency });
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

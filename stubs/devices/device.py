@@ -29,7 +29,7 @@
 #       "(MMM.M NNN.N PPP.P QQQ RR.R SS.S TT.T b7b6b5b4b3b2b1b0\r"
 #   F   "#output load battery output_frequency\r" as "#MMM.M QQQ SS.SS RR.R\r"
 #   G?  "alarm\r"
-#   X   "charge 00\n", the charge current as two hex digits then a field the program ignores
+#   X   "charge 00\r\n", the charge current as two hex digits then a field the program ignores
 # A command whose keys are missing from the state gets no reply, and so do unknown commands.
 
 import os
@@ -130,7 +130,7 @@ UPS_REPLIES = {
     'F': lambda v: '#%05.1f %03d %05.2f %04.1f\r' % (
         float(v['output']), int(v['load']), float(v['battery']), float(v['output_frequency'])),
     'G?': lambda v: v['alarm'] + '\r',
-    'X': lambda v: '%02X 00\n' % int(v['charge']),
+    'X': lambda v: '%02X 00\r\n' % int(v['charge']),
 }
 
 

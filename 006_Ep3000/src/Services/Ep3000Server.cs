@@ -1,10 +1,12 @@
 /*
  * Talks to the device over a serial port and to the reading store. GetDataFromProt sends four text
- * commands in turn, each through GetData. GetData opens the port, writes the command, polls the
- * buffer every 100 ms until a line end arrives and closes the port again, so the port must be
- * closed before each command. The replies are cut at fixed character offsets into an Ep3000Model
- * whose values are stored as invariant-culture strings. Retrieve and ClearData read or empty the
- * Ep3000Models table through PMEntity, and one shared Instance is used everywhere.
+ * commands in turn: Q1, F and G? through GetData, and X through GetDataX, which waits for the line
+ * feed that ends the X reply and keeps the reply whole. GetData opens the port, writes the
+ * command, polls the buffer every 100 ms until a line end arrives and closes the port again, so
+ * the port must be closed before each command. The replies are cut at fixed character offsets
+ * into an Ep3000Model whose values are read and stored as invariant-culture strings. Retrieve and
+ * ClearData read or empty the Ep3000Models table through PMEntity, and one shared Instance is used
+ * everywhere.
  */
 using System;
 using System.Collections.Generic;
@@ -45,13 +47,13 @@ namespace Ep3000.Services
             var str = GetData(sp, "Q1\r");//0x51 0x31
             var strF = GetData(sp, "F\r");
             var strG = GetData(sp, "G?\r");
-            var strX = GetData(sp, "X\r");
+            var strX = GetDataX(sp, "X\r");
             // The F reply must start with # and end with a carriage return. The four characters
             // from offset 17 become the load frequency, and a field that does not parse gives 0.
             if (!string.IsNullOrEmpty(strF) && (strF.StartsWith("#") && strF.EndsWith("\r")))
             {
                 double f;
-                double.TryParse(strF.Substring(17, 4), out f);
+                double.TryParse(strF.Substring(17, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out f);
                 d.LoadFrequency = f.ToString(CultureInfo.InvariantCulture);
             }
             if (!string.IsNullOrEmpty(str))
@@ -63,17 +65,17 @@ namespace Ep3000.Services
                     // Each fixed-offset field of the Q1 reply is parsed on its own, and a field
                     // that fails to parse becomes 0 instead of stopping the read. A reply shorter
                     // than 46 characters makes Substring throw.
-                    double.TryParse(str.Substring(1, 5), out iv);
+                    double.TryParse(str.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out iv);
                     double efv;
-                    double.TryParse(str.Substring(7, 5), out efv);
+                    double.TryParse(str.Substring(7, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out efv);
                     double ov;
-                    double.TryParse(str.Substring(13, 5), out ov);
+                    double.TryParse(str.Substring(13, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out ov);
                     double oc;
-                    double.TryParse(str.Substring(19, 3), out oc);
+                    double.TryParse(str.Substring(19, 3), NumberStyles.Float, CultureInfo.InvariantCulture, out oc);
                     double fre;
-                    double.TryParse(str.Substring(23, 4), out fre);
+                    double.TryParse(str.Substring(23, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out fre);
                     double bv;
-                    double.TryParse(str.Substring(28, 4), out bv);
+                    double.TryParse(str.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out bv);
                     // An all-zero reply counts as no reading: null is returned before any value is
                     // stored.
                     if (iv == 0 && efv == 0 && ov == 0 && oc == 0 && fre == 0 && bv == 0)
@@ -86,7 +88,7 @@ namespace Ep3000.Services
                     var tempStr = str.Substring(33, 4);
                     var wholeTemp = tempStr[0];
                     double decimalTemp;
-                    double.TryParse(tempStr.Substring(1, 3), out decimalTemp);
+                    double.TryParse(tempStr.Substring(1, 3), NumberStyles.Float, CultureInfo.InvariantCulture, out decimalTemp);
                     d.Temperature = (((wholeTemp - 48) * 10) + decimalTemp).ToString(CultureInfo.InvariantCulture);
                     d.InputVoltage = iv.ToString(CultureInfo.InvariantCulture);
                     d.InputFaultVoltage = efv.ToString(CultureInfo.InvariantCulture);

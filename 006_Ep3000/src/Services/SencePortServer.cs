@@ -1,12 +1,13 @@
 /*
  * Decides whether a serial port has the device behind it. Each overload opens the port, sends the
  * Q1 query, waits one second, reads whatever arrived and closes the port. A reply that starts with
- * an opening parenthesis and ends in a carriage return counts as a match. The richer overloads
- * also derive a battery type from the characters at offset 28, and a 120 or 230 voltage class from
- * the field at offset 1 and the status characters. Failures while talking to the port are rethrown
- * with the method name.
+ * an opening parenthesis and ends in a carriage return counts as a match; the richer overloads
+ * also need all 47 characters of it, and derive a battery type from the characters at offset 28,
+ * and a 120 or 230 voltage class from the field at offset 1 and the status characters. Failures
+ * while talking to the port are rethrown with the method name.
  */
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 using Infrastructure.Models;
@@ -84,14 +85,14 @@ namespace Ep3000.Services
             }
             if (!string.IsNullOrEmpty(recvMs))
             {
-                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r"))
+                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r") && recvMs.Length >= 47)
                 {
                     isOpen = true;
                     double tmpBatType;
                     // Battery type comes from the four characters at offset 28: below 16 gives
                     // 12V, below 32 gives 24V and anything else 48V, so 27.4 gives 24V. If the
                     // field does not parse, batType stays empty.
-                    if (double.TryParse(recvMs.Substring(28, 4), out tmpBatType))
+                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmpBatType))
                     {
                         if (tmpBatType < 16) batType = "12V";
                         else if (tmpBatType < 32) batType = "24V";
@@ -106,9 +107,9 @@ namespace Ep3000.Services
 
 
         /// <summary>
-        /// Adds a voltage class from the field at offset 1. A value above 140 with a last status
-        /// character of 0 gives 120, any other parsed value gives 230, and a field that does not
-        /// parse leaves 0.
+        /// Adds a voltage class from the field at offset 1, as the port-object overload does: with
+        /// a first status character of 0, a value below 140 gives 120 and any other 230; otherwise,
+        /// or when the field does not parse, it stays 0.
         /// </summary>
         public static bool IsPortCorrect(string portName, out string batType, out int voltType)
         {
@@ -137,11 +138,11 @@ namespace Ep3000.Services
             }
             if (!string.IsNullOrEmpty(recvMs))
             {
-                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r"))
+                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r") && recvMs.Length >= 47)
                 {
                     isOpen = true;
                     double tmptemp;
-                    if (double.TryParse(recvMs.Substring(28, 4), out tmptemp))
+                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmptemp))
                     {
                         if (tmptemp < 16) batType = "12V";
                         else if (tmptemp < 32) batType = "24V";
@@ -150,9 +151,9 @@ namespace Ep3000.Services
                     double outputvoltage;
 
                     var flag = recvMs.Substring(38, 8);
-                    if (double.TryParse(recvMs.Substring(1, 5), out outputvoltage))
+                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out outputvoltage) && flag[0] == '0')
                     {
-                        if (outputvoltage > 140 && flag[7] == '0')
+                        if (outputvoltage < 140)
                         {
                             voltType = 120;
                         }
@@ -195,14 +196,13 @@ namespace Ep3000.Services
             }
             if (!string.IsNullOrEmpty(recvMs))
             {
-                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r"))
+                if (recvMs.StartsWith("(") && recvMs.EndsWith("\r") && recvMs.Length >= 47)
                 {
-                    // Once the reply passes the start and end check, the fixed-offset reads below
-                    // need at least 46 characters. A shorter reply throws from Substring outside
-                    // the try, so that exception reaches the caller unwrapped.
+                    // Only a reply of the full 47 characters passes, so the fixed-offset reads
+                    // below find their fields.
                     isOpen = true;
                     double tmptemp;
-                    if (double.TryParse(recvMs.Substring(28, 4), out tmptemp))
+                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmptemp))
                     {
                         if (tmptemp < 16) batType = "12V";
                         else if (tmptemp < 32) batType = "24V";
@@ -214,7 +214,7 @@ namespace Ep3000.Services
                     // Here the voltage class needs a first status character of 0. Then a value
                     // below 140 gives 120 and anything else 230, so 228.0 gives 230; in every
                     // other case voltType stays 0.
-                    if (double.TryParse(recvMs.Substring(1, 5), out outputvoltage) && flag[0] == '0')
+                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out outputvoltage) && flag[0] == '0')
                     {
                         voltType = outputvoltage < 140 ? 120 : 230;
                     }
