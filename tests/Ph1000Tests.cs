@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using DSL;
 using Infrastructure.Services;
@@ -19,6 +21,12 @@ namespace Tests
             using (new Device("ph1000"))
             {
                 Assert.Equal(Device.Port, Ph1000ComSer.ScanPort());
+                // A port listed before it that cannot be opened is passed over.
+                using (new BrokenPort())
+                {
+                    Assert.Equal(BrokenPort.Name, SerialPort.GetPortNames()[0]);
+                    Assert.Equal(Device.Port, Ph1000ComSer.ScanPort());
+                }
             }
         }
 
@@ -47,6 +55,18 @@ namespace Tests
             Assert.Equal("Fan locked;", m.WarningMessage);
             Assert.Equal("85 %", m.BatterySoc);
             Assert.Equal("1.8 KWH", m.DailyDischargeEnergy);
+        }
+
+        [Fact]
+        public void EachErrorWordIsReadWithItsOwnTexts()
+        {
+            var table = Device.TableWithout("ph1000");
+            File.AppendAllText(table, "05 62AD 0001 0001\n");
+            using (new Device("ph1000", table))
+            {
+                Assert.Equal("Fan error;Radiator over temperature;", Ph1000ComSer.GetPh1000(Device.Port).ErrorMessage);
+            }
+            File.Delete(table);
         }
 
         [Fact]

@@ -31,11 +31,15 @@
 #   G?  "alarm\r"
 #   X   "charge 00\r\n", the charge current as two hex digits then a field the program ignores
 # A command whose keys are missing from the state gets no reply, and so do unknown commands.
+#
+# Each kind listens at one line speed (BAUDS); bytes sent at another speed are garbage to it and
+# get no reply.
 
 import os
 import signal
 import struct
 import sys
+import termios
 import tty
 from select import select
 
@@ -162,6 +166,9 @@ def ups_handler(table_path):
 # A kind listed here uses its own handler; any other kind with a table uses Modbus.
 HANDLERS = {'ups': ups_handler}
 
+# KIND -> the line speed (baud) it listens at.
+BAUDS = {'ups': 2400, 'ph1100': 19200, 'ph1000': 9600, 'pv2000pro': 9600, 'rs485': 19200, 'ep2000pro': 9600}
+
 
 def make_handler(kind, table_path):
     if kind in HANDLERS:
@@ -171,7 +178,7 @@ def make_handler(kind, table_path):
     sys.exit('device.py: no handler and no table %s for kind %s' % (table_path, kind))
 
 
-def serve(master, handle):
+def serve(master, handle, speed):
     buf = bytearray()
     while True:
         ready, _, _ = select([master], [], [], IDLE if buf else None)
@@ -179,6 +186,9 @@ def serve(master, handle):
             buf.clear()  # partial frame went stale
             continue
         buf += os.read(master, 4096)
+        if speed is not None and termios.tcgetattr(master)[5] != speed:
+            buf.clear()  # the port was opened at another line speed
+            continue
         for reply in handle(buf):
             os.write(master, reply)
 
@@ -201,7 +211,7 @@ def main():
     signal.signal(signal.SIGINT, lambda *_: sys.exit(0))
     try:
         print('ready', port, flush=True)
-        serve(master, handle)
+        serve(master, handle, getattr(termios, 'B%d' % BAUDS[kind]) if kind in BAUDS else None)
     finally:
         if os.path.islink(port) and os.readlink(port) == pts:
             os.unlink(port)

@@ -1,6 +1,7 @@
 /*
  * The PH1000's text tables, indexed by Ph1000ComSer: the inverter's work states and the bits of its
- * error and warning words. AnalysisPh1000 turns a reading into the diagram's states.
+ * two error words and its warning word. AnalysisPh1000 turns a reading into the diagram's
+ * states.
  */
 using System.Globalization;
 using Model;
@@ -21,6 +22,14 @@ namespace PH1000.Services
             "Output short circuited", "Output voltage too high", "Overload", "Bus voltage too high",
             "Bus soft start failed", "Main relay failed", "Output voltage sensor error", "Grid voltage sensor error",
             "Output current sensor error", "Grid current sensor error", "Load current sensor error", "Grid over current"
+        };
+
+        public static readonly string[] InvErrorMessage2 =
+        {
+            "Radiator over temperature", "Charger battery voltage class error", "Charger current sensor error", "Charger current uncontrollable",
+            "Grid voltage too low", "Grid voltage too high", "Grid frequency too low", "Grid frequency too high",
+            "Inverter over current", "Bus voltage too low", "Inverter soft start failed", "DC component in output",
+            "Bus voltage sample error", "Insulation error", "Leakage current too high", "Parallel system error"
         };
 
         public static readonly string[] InvWarningMessage1 =

@@ -39,16 +39,23 @@ namespace PH1000.Services
                 }
                 foreach (var port in ports)
                 {
-                    using (var sp = new SerialPort(port, 9600) { RtsEnable = true })
+                    try
                     {
-                        if (!sp.IsOpen) { sp.Open(); }
-                        sp.Write(ScanStr, 0, ScanStr.Length);
-                        Thread.Sleep(200);
-                        if (sp.BytesToRead != 0)
+                        using (var sp = new SerialPort(port, 9600) { RtsEnable = true })
                         {
-                            return port;
-                        }
+                            if (!sp.IsOpen) { sp.Open(); }
+                            sp.Write(ScanStr, 0, ScanStr.Length);
+                            Thread.Sleep(200);
+                            if (sp.BytesToRead != 0)
+                            {
+                                return port;
+                            }
 
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A port in use or that cannot be opened is passed over.
                     }
                 }
                 return null;
@@ -192,7 +199,7 @@ namespace PH1000.Services
                     model.TotalDischargeEnergy = (Convert.ToInt16(res7[46], 16) * 1000 + Convert.ToInt16(res7[47], 16) * 0.1).ToString(CultureInfo.InvariantCulture) + " KWH";
                     model.TotalSellEnergy = (Convert.ToInt16(res7[50], 16) * 1000 + Convert.ToInt16(res7[51], 16) * 0.1).ToString(CultureInfo.InvariantCulture) + " KWH";
                     model.TotalGenerateEnergy = (Convert.ToInt16(res7[56], 16) * 1000 + Convert.ToInt16(res7[57], 16) * 0.1).ToString(CultureInfo.InvariantCulture) + " KWH";
-                    model.ErrorMessage = StringOperater.Insstance.AnalyBitMessage(res7[60], PH1000Parse.InvErrorMessage1) + StringOperater.Insstance.AnalyBitMessage(res7[61], PH1000Parse.InvErrorMessage1);
+                    model.ErrorMessage = StringOperater.Insstance.AnalyBitMessage(res7[60], PH1000Parse.InvErrorMessage1) + StringOperater.Insstance.AnalyBitMessage(res7[61], PH1000Parse.InvErrorMessage2);
                     model.WarningMessage = StringOperater.Insstance.AnalyBitMessage(res7[64], PH1000Parse.InvWarningMessage1);
                     model.BatterySoc = Convert.ToInt16(res7[73], 16) + " %";
                     #endregion
@@ -258,7 +265,7 @@ namespace PH1000.Services
                 {
                     return ("command is null");
                 }
-                using (var sp = new SerialPort(portName, 19200) { RtsEnable = true })
+                using (var sp = new SerialPort(portName, 9600) { RtsEnable = true })
                 {
                     if (!sp.IsOpen) { sp.Open(); }
                     var bytes = StringOperater.Insstance.StrToHexByte(command);

@@ -149,7 +149,7 @@ namespace PH1000.ViewModules
         /// <param name="e"></param>
         private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (_failCount >= 3)
+            if (_failCount >= 3 && (e.Error != null || e.Result is Exception))
             {
                 AniStates = new DeviceStates(States.Comstate, States.Comstate, States.Comstate, States.Comstate, null, null);
                 Device = null;
@@ -172,6 +172,7 @@ namespace PH1000.ViewModules
             }
             var parResult = e.Result as object[];
             var model = parResult?[0] as Ph1000Model;
+            _failCount = 0;
             Device = model;
             DataAutoSave.Ph1000 = model;
             AniStates = PH1000Parse.AnalysisPh1000(AniStates, Device);
@@ -265,6 +266,7 @@ namespace PH1000.ViewModules
         private void GetCommands(List<string> obj)
         {
             obj.ForEach(s=>_commands.Enqueue(s));
+            CommandQueueChanged();
         }
 
         #region ShowSetView
