@@ -1,6 +1,6 @@
 /*
  * Forwards log messages to a settable callback and queues them in savedLogs while no callback is
- * assigned.
+ * assigned; a callback set later gets the queued messages first.
  */
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,8 @@ namespace Infrastructure.Services
             set
             {
                 callback = value;
+                while (callback != null && savedLogs.Count > 0)
+                    callback(savedLogs.Dequeue());
             }
         }
         public void Log(string message)
@@ -25,7 +27,6 @@ namespace Infrastructure.Services
                 Callback(message);
                 return;
             }
-            // Setting Callback later does not replay messages already queued here.
             savedLogs.Enqueue(message);
         }
 

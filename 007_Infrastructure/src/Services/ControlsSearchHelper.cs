@@ -80,10 +80,9 @@ where T : FrameworkElement
                     }
                 }
 
-                // The recursion passes an empty name, so below the direct children every element
-                // of type T is collected whatever its Name. Matched children are descended into
-                // too.
-                childs.AddRange(GetChildObjects<T>(child, ""));
+                // The recursion passes the same name, so the filter holds at every level. Matched
+                // children are descended into too.
+                childs.AddRange(GetChildObjects<T>(child, name));
 
             }
 
