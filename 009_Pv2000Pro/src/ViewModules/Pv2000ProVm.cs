@@ -272,8 +272,8 @@ namespace Pv2000Pro.ViewModules
         #region Methods
 
         /// <summary>
-        /// Command availability is re-checked only when this runs: on enqueue, on disconnect, and
-        /// after a poll that returned write results.
+        /// Command availability is re-checked only when this runs: on enqueue, on disconnect, after
+        /// a failed poll and after a poll that returned write results.
         /// </summary>
         private void RaiseCommand()
         {
@@ -417,11 +417,10 @@ namespace Pv2000Pro.ViewModules
         {
             try
             {
-                // The failure count is checked before this run's result is looked at. After two
-                // failed polls, the next completion, whatever it carries, builds AniStates from
-                // five NonConnected values, drops Device and clears PortName so scanning resumes.
-                // _failCount is cleared only here.
-                if (_failCount >= 2)
+                // After two failed polls in a row, a third failed one builds AniStates from five
+                // NonConnected values, drops Device and clears PortName so scanning resumes. A
+                // reading clears _failCount.
+                if (_failCount >= 2 && (e.Error != null || !((e.Result as object[])?[0] is Pv2000ProM)))
                 {
                     AniStates = new DeviceStates(Enumerable.Repeat(States.NonConnected,
                         5).ToArray());
@@ -436,6 +435,7 @@ namespace Pv2000Pro.ViewModules
                 {
                     _failCount++;
                     Err = e.Error.Message;
+                    RaiseCommand();
                     return;
                 }
                 // DoWork returns exceptions as its result, so this check catches failures that
@@ -445,6 +445,7 @@ namespace Pv2000Pro.ViewModules
                 {
                     _failCount++;
                     Err = exp.Message;
+                    RaiseCommand();
                     return;
                 }
                 var dev = (e.Result as object[])?[0] as Pv2000ProM;
@@ -453,15 +454,17 @@ namespace Pv2000Pro.ViewModules
                 if (dev == null)
                 {
                     _failCount++;
+                    RaiseCommand();
                     return;
                 }
+                _failCount = 0;
                 Device = dev;
                 // The reading is also passed to DataAutoSave.Pv200Pro.
                 DataAutoSave.Pv200Pro = dev;
                 AniStates = Pv2000ProParse.AnimationAnalyze(dev);
                 WriteResult = writeRes;
-                // Only a poll that wrote frames re-checks the commands, which re-enables them
-                // because the tick already emptied the queue.
+                // A reading re-checks the commands only when frames were written, which re-enables
+                // them because the tick already emptied the queue.
                 if (!string.IsNullOrEmpty(writeRes))
                 {
                     RaiseCommand();
