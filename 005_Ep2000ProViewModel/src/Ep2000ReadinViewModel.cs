@@ -271,7 +271,7 @@ namespace Ep2000Pro.ViewModel
             {
                 case "Standard":
                     readList[0] = gfType != null && int.Parse(gfType) == 0 ? "50Hz" : "60Hz";
-                    readList[1] = unGvType;
+                    readList[1] = gvNum.Item2 + "V";
                     readList[2] = "Do not support read-in";
                     readList[3] = "Do not support read-in";
                     readList[4] = "Do not support read-in";
@@ -282,7 +282,7 @@ namespace Ep2000Pro.ViewModel
                     break;
                 case "Long delay":
                     readList[0] = gfType != null && int.Parse(gfType) == 0 ? "50Hz" : "60Hz";
-                    readList[1] = unGvType;
+                    readList[1] = gvNum.Item2 + "V";
                     readList[2] = (int.Parse(svType, System.Globalization.NumberStyles.AllowHexSpecifier) * 0.1).ToString(CultureInfo.InvariantCulture) + "V";
                     readList[3] = (int.Parse(ccvType, System.Globalization.NumberStyles.AllowHexSpecifier) * 0.1).ToString(CultureInfo.InvariantCulture) + "V";
                     readList[4] = (int.Parse(fcvType, System.Globalization.NumberStyles.AllowHexSpecifier) * 0.1).ToString(CultureInfo.InvariantCulture) + "V";
@@ -300,7 +300,7 @@ namespace Ep2000Pro.ViewModel
             double numb = 0;
             if (!string.IsNullOrEmpty(s))
             {
-                double.TryParse(Regex.Replace(s, "[^0-9\\.]", ""), out numb);
+                double.TryParse(Regex.Replace(s, "[^0-9\\.]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out numb);
             }
             return ((int)(numb * unit)).ToString("X").PadLeft(4, '0');
 
