@@ -56,6 +56,8 @@ namespace PelvoTia
             Ini();
             _timer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal, OnTick,
                 System.Windows.Threading.Dispatcher.CurrentDispatcher);
+            Loaded += (s, e) => _timer.Start();
+            Unloaded += (s, e) => _timer.Stop();
             
         }
 
@@ -104,8 +106,8 @@ namespace PelvoTia
             if (ds.Soc == null)
             {
                 da.SocRec.Height = 50;
-                da.SocRec.Fill = new SolidColorBrush(Colors.Gray);
                 da.PathStatesChanged("Bat", States.Have);
+                da.SocRec.Fill = new SolidColorBrush(Colors.Gray);
             }
         }
 
