@@ -40,8 +40,7 @@ namespace PH1100.Services
                 {
                     try
                     {
-                        SerialPort sp = new SerialPort(p, 19200) { RtsEnable = true };
-                        using (SerialPort serialport = sp)
+                        using (SerialPort serialport = new SerialPort(p, 19200) { RtsEnable = true })
                         {
                             if (!serialport.IsOpen)
                             {
@@ -76,9 +75,7 @@ namespace PH1100.Services
         {
             try
             {
-                SerialPort sp = new SerialPort(portName, 19200) { RtsEnable = true };
-
-                using (SerialPort serialport = sp)
+                using (SerialPort serialport = new SerialPort(portName, 19200) { RtsEnable = true })
                 {
                     if (!serialport.IsOpen)
                     {
@@ -422,9 +419,7 @@ namespace PH1100.Services
                 if (string.IsNullOrEmpty(command))
                     return "command is null";
 
-                SerialPort sp = new SerialPort(portName, 19200) { RtsEnable = true };
-
-                using (SerialPort serialport = sp)
+                using (SerialPort serialport = new SerialPort(portName, 19200) { RtsEnable = true })
                 {
                     if (!serialport.IsOpen)
                     {

@@ -219,9 +219,9 @@ namespace PH1100.ViewModules
                     WriteResult = wr;
                 }
             }
-            catch (Exception h)
+            catch (Exception ex)
             {
-                Err = h.Message;
+                Err = ex.Message;
             }
 
         }

@@ -79,7 +79,7 @@ namespace PH1000.Services
                 var res1 = GetPartArr(sp, Bytes1, 7);
                 if (res1 != null && res1.Length == 7)
                 {
-                    var model = new Ph1000Model(1, 5)
+                    var model = new Ph1000Model(ChargerId, InverterId)
                     {
                         BatteryLowVoltage = Convert.ToInt16(res1[0], 16) * 0.1,
                         BatteryHighVoltage = Convert.ToInt16(res1[2], 16) * 0.1,
@@ -263,7 +263,7 @@ namespace PH1000.Services
                 }
                 if (string.IsNullOrEmpty(command))
                 {
-                    return ("command is null");
+                    return "command is null";
                 }
                 using (var sp = new SerialPort(portName, 9600) { RtsEnable = true })
                 {

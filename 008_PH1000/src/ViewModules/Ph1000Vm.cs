@@ -119,7 +119,7 @@ namespace PH1000.ViewModules
             try
             {
                 var para = e.Argument as object[];
-                var model = new Ph1000Model(1, 5);
+                var model = new Ph1000Model(Ph1000ComSer.ChargerId, Ph1000ComSer.InverterId);
                 var writeResult = string.Empty;
                 var portName = para?[0]?.ToString();
                 var commands = para?[1] as Queue<string>;
