@@ -36,8 +36,7 @@ namespace Infrastructure.Services
         {
             using (PMEntity db = new PMEntity())
             {
-                var param = db.Params.FirstOrDefault();
-                return param;
+                return db.Params.FirstOrDefault();
             }
         }
         public static void Update(AppParam param)

@@ -57,21 +57,21 @@ namespace Infrastructure.Services
         public static Infrastructure.Models.Ep2000Model Ep2000Pro;
         public static Infrastructure.Models.Ep3000Model Ep3000;
         public static List<Model.Rs485ModelForParal> Rs485;
-        public static Model.Pv2000ProM Pv200Pro;
+        public static Model.Pv2000ProM Pv2000Pro;
 
         public static Model.Ph1000Model Ph1000;
         private static void SavePv2000ProData()
         {
             try
             {
-                if (Pv200Pro != null)
+                if (Pv2000Pro != null)
                 {
                     using (PMEntity db = new PMEntity())
                     {
                         // RecordTime is stamped just before Add, so each stored row carries the
                         // time of the tick that saved it.
-                        Pv200Pro.RecordTime = DateTime.Now;
-                        db.Pv2000ProMs.Add(Pv200Pro);
+                        Pv2000Pro.RecordTime = DateTime.Now;
+                        db.Pv2000ProMs.Add(Pv2000Pro);
 
                         db.SaveChanges();
                     }

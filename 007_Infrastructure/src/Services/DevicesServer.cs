@@ -38,18 +38,12 @@ namespace Infrastructure.Services
         {
             using (PMEntity db = new PMEntity())
             {
-                var d1 = new Devices() { Name = "Ep2000Pro" };
-                db.Devices.Add(d1);
-                var d2 = new Devices() { Name = "Ep3000Pro" };
-                db.Devices.Add(d2);
-                var d3 = new Devices() { Name = "PH18/PH30-RS485" };
-                db.Devices.Add(d3);
-                var d4 = new Devices() { Name = "PH1000" };
-                db.Devices.Add(d4);
-                var d5 = new Devices() { Name = "Pv2000Pro" };
-                db.Devices.Add(d5);
-                var d6 = new Devices() { Name = "PH1100" };
-                db.Devices.Add(d6);
+                db.Devices.Add(new Devices() { Name = "Ep2000Pro" });
+                db.Devices.Add(new Devices() { Name = "Ep3000Pro" });
+                db.Devices.Add(new Devices() { Name = "PH18/PH30-RS485" });
+                db.Devices.Add(new Devices() { Name = "PH1000" });
+                db.Devices.Add(new Devices() { Name = "Pv2000Pro" });
+                db.Devices.Add(new Devices() { Name = "PH1100" });
 
                 db.SaveChanges();
             }

@@ -459,8 +459,8 @@ namespace Pv2000Pro.ViewModules
                 }
                 _failCount = 0;
                 Device = dev;
-                // The reading is also passed to DataAutoSave.Pv200Pro.
-                DataAutoSave.Pv200Pro = dev;
+                // The reading is also passed to DataAutoSave.Pv2000Pro.
+                DataAutoSave.Pv2000Pro = dev;
                 AniStates = Pv2000ProParse.AnimationAnalyze(dev);
                 WriteResult = writeRes;
                 // A reading re-checks the commands only when frames were written, which re-enables
