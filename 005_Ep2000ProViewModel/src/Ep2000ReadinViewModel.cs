@@ -74,9 +74,9 @@ namespace Ep2000Pro.ViewModel
             var item = Ep2000Server.Rangelist.FirstOrDefault(a => a.Kind == "Ep2000Pro" && a.Name == "BatClass" && a.Value == device.BatClass);
             if (item != null)
             {
-                int devID = item.Id;
+                int batClassId = item.Id;
 
-                int.TryParse(device.RatedPower, out int rpa);
+                int.TryParse(device.RatedPower, out int ratedPower);
                 var ralist = Ep2000Server.Rangelist;
                 int softwareVersion = int.Parse(device.SoftwareVersion);
 
@@ -92,7 +92,7 @@ namespace Ep2000Pro.ViewModel
 
                 if (softwareVersion == version)
                 {
-                    if (devID == 0)
+                    if (batClassId == 0)
                     {
                         CombBox3 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "ShutdownVoltage12").Select(s => s.Value));
@@ -101,7 +101,7 @@ namespace Ep2000Pro.ViewModel
                         CombBox5 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "FloatChargeVoltage12V").Select(s => s.Value));
 
-                        switch (rpa)
+                        switch (ratedPower)
                         {
                             case 300:
                                 GetValue(bulkCurrent, 10,10);
@@ -116,7 +116,7 @@ namespace Ep2000Pro.ViewModel
                         }
                     }
 
-                    if (devID == 1)
+                    if (batClassId == 1)
                     {
                         CombBox3 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "ShutdownVoltage24").Select(s => s.Value));
@@ -125,7 +125,7 @@ namespace Ep2000Pro.ViewModel
                         CombBox5 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "FloatChargeVoltage24V").Select(s => s.Value));
 
-                        switch (rpa)
+                        switch (ratedPower)
                         {
                             case 300:
                                 GetValue(bulkCurrent, 5,5);
@@ -142,7 +142,7 @@ namespace Ep2000Pro.ViewModel
                 }
                 else
                 {
-                    if (devID == 0)
+                    if (batClassId == 0)
                     {
                         CombBox3 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "ShutdownVoltage12").Select(s => s.Value));
@@ -151,7 +151,7 @@ namespace Ep2000Pro.ViewModel
                         CombBox5 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "FloatChargeVoltage12V").Select(s => s.Value));
 
-                        switch (rpa)
+                        switch (ratedPower)
                         {
                             case 300:
                                 GetValue(bulkCurrent, 10,10);
@@ -168,7 +168,7 @@ namespace Ep2000Pro.ViewModel
                         }
                     }
 
-                    if (devID == 1)
+                    if (batClassId == 1)
                     {
                         CombBox3 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "ShutdownVoltage24").Select(s => s.Value));
@@ -177,7 +177,7 @@ namespace Ep2000Pro.ViewModel
                         CombBox5 =
                             new ObservableCollection<string>(ralist.Where(s => s.Kind == "Ep2000Pro" && s.Name == "FloatChargeVoltage24V").Select(s => s.Value));
 
-                        switch (rpa)
+                        switch (ratedPower)
                         {
                             case 300:
                                 GetValue(bulkCurrent, 5,5);
@@ -310,9 +310,9 @@ namespace Ep2000Pro.ViewModel
         private void DebugMathd()
         {
             var random=new Random(DateTime.Now.Millisecond);
-            int[] array = new[] { 300, 600, 800, 1000 };
+            int[] ratedPowers = new[] { 300, 600, 800, 1000 };
             int battery =new[] {12, 24} [random.Next(0,2)];
-            int ratedPower = array[random.Next(0, 4)];
+            int ratedPower = ratedPowers[random.Next(0, 4)];
 
             MessageBox.Show($"电池电压:{battery} V.\r\n 额定功率:{ratedPower} W.");
 

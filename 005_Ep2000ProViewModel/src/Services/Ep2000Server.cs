@@ -132,12 +132,10 @@ namespace Ep2000Pro.Services
 
         public List<object> Retrieve()
         {
-            List<object> ends;
-            using (var sitedb = new PMEntity())
+            using (var db = new PMEntity())
             {
-                ends = new List<object>(sitedb.Ep2000Models);
+                return new List<object>(db.Ep2000Models);
             }
-            return ends;
         }
 
         /// <summary>
@@ -145,10 +143,10 @@ namespace Ep2000Pro.Services
         /// </summary>
         public void ClearData()
         {
-            using (var industryDb = new PMEntity())
+            using (var db = new PMEntity())
             {
-                industryDb.Ep2000Models.RemoveRange(industryDb.Ep2000Models);
-                industryDb.SaveChanges();
+                db.Ep2000Models.RemoveRange(db.Ep2000Models);
+                db.SaveChanges();
             }
         }
         #endregion

@@ -147,12 +147,10 @@ namespace Ep3000.Services
         /// </summary>
         public List<object> Retrieve()
         {
-            List<object> ends;
-            using (var sitedb = new PMEntity())
+            using (var db = new PMEntity())
             {
-                ends = new List<object>(sitedb.Ep3000Models);
+                return new List<object>(db.Ep3000Models);
             }
-            return ends;
         }
 
         /// <summary>
@@ -162,10 +160,10 @@ namespace Ep3000.Services
         {
             // RemoveRange loads every row and marks it deleted; SaveChanges then issues one delete
             // per row in a single call.
-            using (var industryDb = new PMEntity())
+            using (var db = new PMEntity())
             {
-                industryDb.Ep3000Models.RemoveRange(industryDb.Ep3000Models);
-                industryDb.SaveChanges();
+                db.Ep3000Models.RemoveRange(db.Ep3000Models);
+                db.SaveChanges();
             }
         }
         #endregion
@@ -405,7 +403,6 @@ namespace Ep3000.Services
                 }
                 byte[] rcvbuf = new byte[port.BytesToRead];
                 port.Read(rcvbuf, 0, rcvbuf.Length);
-                var rcvMs = Encoding.ASCII.GetString(rcvbuf);
                 foreach (var b in rcvbuf)
                 {
                     recvms.Append(b.ToString("X2") + " ");

@@ -98,8 +98,6 @@ namespace Ep3000.Services
                         else if (tmpBatType < 32) batType = "24V";
                         else batType = "48V";
                     }
-
-                    var flag = recvMs.Substring(38, 8);
                 }
             }
             return isOpen;
@@ -141,19 +139,19 @@ namespace Ep3000.Services
                 if (recvMs.StartsWith("(") && recvMs.EndsWith("\r") && recvMs.Length >= 47)
                 {
                     isOpen = true;
-                    double tmptemp;
-                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmptemp))
+                    double tmpBatType;
+                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmpBatType))
                     {
-                        if (tmptemp < 16) batType = "12V";
-                        else if (tmptemp < 32) batType = "24V";
+                        if (tmpBatType < 16) batType = "12V";
+                        else if (tmpBatType < 32) batType = "24V";
                         else batType = "48V";
                     }
-                    double outputvoltage;
+                    double inputVoltage;
 
                     var flag = recvMs.Substring(38, 8);
-                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out outputvoltage) && flag[0] == '0')
+                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out inputVoltage) && flag[0] == '0')
                     {
-                        if (outputvoltage < 140)
+                        if (inputVoltage < 140)
                         {
                             voltType = 120;
                         }
@@ -201,22 +199,22 @@ namespace Ep3000.Services
                     // Only a reply of the full 47 characters passes, so the fixed-offset reads
                     // below find their fields.
                     isOpen = true;
-                    double tmptemp;
-                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmptemp))
+                    double tmpBatType;
+                    if (double.TryParse(recvMs.Substring(28, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out tmpBatType))
                     {
-                        if (tmptemp < 16) batType = "12V";
-                        else if (tmptemp < 32) batType = "24V";
+                        if (tmpBatType < 16) batType = "12V";
+                        else if (tmpBatType < 32) batType = "24V";
                         else batType = "48V";
                     }
-                    double outputvoltage;
+                    double inputVoltage;
 
                     var flag = recvMs.Substring(38, 8);
                     // Here the voltage class needs a first status character of 0. Then a value
                     // below 140 gives 120 and anything else 230, so 228.0 gives 230; in every
                     // other case voltType stays 0.
-                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out outputvoltage) && flag[0] == '0')
+                    if (double.TryParse(recvMs.Substring(1, 5), NumberStyles.Float, CultureInfo.InvariantCulture, out inputVoltage) && flag[0] == '0')
                     {
-                        voltType = outputvoltage < 140 ? 120 : 230;
+                        voltType = inputVoltage < 140 ? 120 : 230;
                     }
                 }
             }
