@@ -19,7 +19,7 @@ namespace PelvoTia
     {
         public static readonly DependencyProperty CanvasBgProperty =
             DependencyProperty.Register("CanvasBg", typeof (Brush), typeof (DeviceAmbitus),
-                new PropertyMetadata((PropertyChangedCallback) null));
+                new PropertyMetadata(null));
 
         public static readonly DependencyProperty DeviceStatesProperty =
             DependencyProperty.Register("DeviceStates", typeof (DeviceStates), typeof (DeviceAmbitus),

@@ -18,11 +18,11 @@ namespace DSL
                 return ent.Pv2000ProMs.ToList();
             }
         }
-        public static void Create(Pv2000ProM modelForParal)
+        public static void Create(Pv2000ProM model)
         {
             using (PMEntity ent = new PMEntity())
             {
-                ent.Pv2000ProMs.Add(modelForParal);
+                ent.Pv2000ProMs.Add(model);
                 ent.SaveChanges();
             }
         }

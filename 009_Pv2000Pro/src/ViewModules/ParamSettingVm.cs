@@ -60,7 +60,7 @@ namespace Pv2000Pro.ViewModules
                 // becomes 240, written as 00F0.
                 string point2InvStr = ((int) (DeviceParam.Point2Inv.GetNumFromString()*10)).ToString("X4");
                 string point2GridStr = ((int) (DeviceParam.Point2Grid.GetNumFromString()*10)).ToString("X4");
-                string gridPowerOnStr = (DeviceParam.GridPowerOn).ToString("X4");
+                string gridPowerOnStr = DeviceParam.GridPowerOn.ToString("X4");
 
                 // The first frame carries grid frequency, grid voltage, shutdown, absorption and
                 // float voltages, bulk current and buzzer, then four literal FF bytes, then the

@@ -83,14 +83,14 @@ namespace Pv2000Pro.ViewModules
             }
         }
 
-        private Queue<string> _commandses = new Queue<string>();
+        private Queue<string> _commands = new Queue<string>();
 
         public Queue<string> Commands
         {
-            get { return _commandses; }
+            get { return _commands; }
             set
             {
-                _commandses = value;
+                _commands = value;
                 RaisePropertyChanged("Commands");
             }
         }

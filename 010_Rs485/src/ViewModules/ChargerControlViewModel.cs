@@ -126,98 +126,98 @@ namespace Rs485.ViewModules
                 // Takes the first run of digits in BattVolGrade, so "24V" gives 24. Only a grade
                 // of exactly 24 changes the limits below; any other grade uses them as read.
                 int.TryParse(Regex.Match(model.BattVolGrade, @"\d+").Value, out volgrade);
-                // temp holds the maximum and temp1 the minimum for one field name. Both are reused
-                // field after field, so each pair must be read again before its own check.
-                var temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorbVoltage");
-                var temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorbVoltage");
+                // max and min hold the limits of one field name. Both are reused field after
+                // field, so each pair must be read again before its own check.
+                var max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorbVoltage");
+                var min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorbVoltage");
                 // For a 24 V battery the stored voltage limits are halved, so a stored range of 20
                 // to 60 becomes 10 to 30. The bounds are inclusive, because only values strictly
                 // outside them fail.
                 if (volgrade == 24)
                 {
-                    temp = temp/2;
-                    temp1 = temp1/2;
+                    max = max/2;
+                    min = min/2;
                 }
 
-                if (absvol> temp  || absvol< temp1)
+                if (absvol> max  || absvol< min)
                 {
-                    sb.Append($@"Absorb voltage({absvol}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Absorb voltage({absvol}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
 
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "FloatVoltage");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "FloatVoltage");
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "FloatVoltage");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "FloatVoltage");
                 if (volgrade == 24)
                 {
-                    temp = temp / 2;
-                    temp1 = temp1 / 2;
+                    max = max / 2;
+                    min = min / 2;
                 }
 
-                if (refvol > temp || refvol < temp1)
+                if (refvol > max || refvol < min)
                 {
-                    sb.Append($@"Refloat voltage({refvol}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Refloat voltage({refvol}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorptionVoltage");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorptionVoltage");
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorptionVoltage");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorptionVoltage");
                 if (volgrade == 24)
                 {
-                    temp = temp / 2;
-                    temp1 = temp1 / 2;
+                    max = max / 2;
+                    min = min / 2;
                 }
 
-                if (flotvol > temp || flotvol < temp1)
+                if (flotvol > max || flotvol < min)
                 {
-                    sb.Append($@"Float voltage({flotvol}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Float voltage({flotvol}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryLowVoltage");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryLowVoltage");
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryLowVoltage");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryLowVoltage");
                 if (volgrade == 24)
                 {
-                    temp = temp / 2;
-                    temp1 = temp1 / 2;
+                    max = max / 2;
+                    min = min / 2;
                 }
 
-                if (lowvol > temp || lowvol < temp1)
+                if (lowvol > max || lowvol < min)
                 {
-                    sb.Append($@"Battery low voltage({lowvol}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Battery low voltage({lowvol}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryHighVoltage");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryHighVoltage");
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryHighVoltage");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryHighVoltage");
                 if (volgrade == 24)
                 {
-                    temp = temp / 2;
-                    temp1 = temp1 / 2;
+                    max = max / 2;
+                    min = min / 2;
                 }
 
-                if (highvol > temp || highvol < temp1)
+                if (highvol > max || highvol < min)
                 {
-                    sb.Append($@"Battery High voltage({highvol}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Battery High voltage({highvol}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
                 // Current and capacity limits are never halved and apply the same for every
                 // voltage grade.
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "MaxChargerCurrent");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "MaxChargerCurrent");
-                if (chrar > temp || chrar < temp1)
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "MaxChargerCurrent");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "MaxChargerCurrent");
+                if (chrar > max || chrar < min)
                 {
-                    sb.Append($@"Max charger current({chrar}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Max charger current({chrar}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorbChargerCurrent");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorbChargerCurrent");
-                if (absChrar > temp || absChrar < temp1)
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "AbsorbChargerCurrent");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "AbsorbChargerCurrent");
+                if (absChrar > max || absChrar < min)
                 {
-                    sb.Append($@"Absorb charger current({absChrar}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Absorb charger current({absChrar}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
-                temp = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryAh");
-                temp1 = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryAh");
-                if (ah > temp || ah < temp1)
+                max = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMax, "BatteryAh");
+                min = DataFieldReader.GetXmlData(m, FieldsScop.AbsoluteMin, "BatteryAh");
+                if (ah > max || ah < min)
                 {
-                    sb.Append($@"Battery AH({ah}):error,out of range ({temp1}~{temp}),please check it{Environment.NewLine}");
+                    sb.Append($@"Battery AH({ah}):error,out of range ({min}~{max}),please check it{Environment.NewLine}");
                     isError = true;
                 }
                 // Values are sent in tenths, so 14.4 becomes 144 and is written as 0090 in the
@@ -239,9 +239,9 @@ namespace Rs485.ViewModules
                     int wEable;
                     // ChargerWorkEnable and BatteryType are not range-checked. Text that does not
                     // parse as an int is sent as 0, so an empty enable field writes 0000.
-                    wEable = int.TryParse(ModelForParal.ChargerWorkEnable, out int ff) ? ff : 0;
+                    wEable = int.TryParse(ModelForParal.ChargerWorkEnable, out int enable) ? enable : 0;
                     int batttype;
-                    batttype = int.TryParse(ModelForParal.BatteryType, out int ll) ? ll : 0;
+                    batttype = int.TryParse(ModelForParal.BatteryType, out int type) ? type : 0;
                     // A battery type of 0 is written as FFFF instead of 0000; any other type is
                     // four hex digits, so 3 gives 0003.
                     var batteryType =batttype == 0 ? "FFFF" : batttype.ToString("X4");
