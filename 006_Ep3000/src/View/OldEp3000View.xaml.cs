@@ -15,7 +15,7 @@ using SerialPort = System.IO.Ports.SerialPort;
 namespace Ep3000.View
 {
     /// <summary>
-    /// Ep3000View.xaml 的交互逻辑
+    /// OldEp3000View.xaml 的交互逻辑
     /// </summary>
     public partial class OldEp3000View : UserControl, IResourceReleaser
     {
